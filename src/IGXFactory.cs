@@ -4,6 +4,43 @@ using System.Runtime.InteropServices;
 namespace GxIAPINET
 {
     /// <summary>
+    /// The entry point of every caller: GetInstance gives the process-wide factory, which starts
+    /// and stops the library, enumerates interfaces and cameras, opens cameras and makes the
+    /// image tools.
+    /// </summary>
+    public abstract class IGXFactory
+    {
+        public static IGXFactory GetInstance()
+        {
+            return CGXFactory.GetInstance();
+        }
+
+        public abstract void Init();
+        public abstract bool IsInit();
+        public abstract void Uninit();
+        public abstract void SetLogType(uint emLogType);
+        public abstract void GetLogType(ref uint emLogType);
+        public abstract void UpdateDeviceList(uint nTimeout, System.Collections.Generic.List<IGXDeviceInfo> listDeviceInfo);
+        public abstract IGXDeviceInfo[] UpdateDeviceList(uint nTimeout);
+        public abstract void UpdateAllDeviceList(uint nTimeout, System.Collections.Generic.List<IGXDeviceInfo> listDeviceInfo);
+        public abstract void UpdateAllDeviceListEx(UInt64 nTLType, uint nTimeout, System.Collections.Generic.List<IGXDeviceInfo> listDeviceInfo);
+        public abstract void GetAllInterfaceInfo(System.Collections.Generic.List<IGXInterfaceInfo> vectorInterfaceInfo);
+        public abstract IGXInterface GetInterface(uint nIndex);
+        public abstract IGXDevice OpenDeviceByIP(string strIP, GX_ACCESS_MODE emAccessMode);
+        public abstract IGXDevice OpenDeviceByMAC(string strMAC, GX_ACCESS_MODE emAccessMode);
+        public abstract IGXDevice OpenDeviceBySN(string strSN, GX_ACCESS_MODE emAccessMode);
+        public abstract IGXDevice OpenDeviceByUserID(string strUserID, GX_ACCESS_MODE emAccessMode);
+        public abstract void GigEIpConfiguration(string strDeviceMacAddress, GX_IP_CONFIGURE_MODE emIpConfigMode, string strIpAddress, string strSubnetMask, string strDefaultGateway, string strUserID);
+        public abstract void GigEForceIp(string strDeviceMacAddress, string strIpAddress, string strSubnetMask, string strDefaultGateway);
+        public abstract void GigEResetDevice(string strDeviceMacAddress, GX_RESET_DEVICE_MODE ui32FeatureInfo);
+        public abstract void GigEIssueActionCommand(uint deviceKey, uint groupKey, uint groupMask, string pBroadcastAddress, string pSpecialAddress, uint timeoutMs, ref uint pNumResults, IntPtr pResults);
+        public abstract void GigEIssueScheduledActionCommand(uint deviceKey, uint groupKey, uint groupMask, ulong actiontimeNs, string pBroadcastAddress, string pSpecialAddress, uint timeoutMs, ref uint pNumResults, IntPtr pResults);
+        public abstract IGXImageFormatConvert CreateImageFormatConvert();
+        public abstract IGXImageSpecialFunction CreateImageSpecialFunction();
+        public abstract IGXImageProcess CreateImageProcess();
+    }
+
+    /// <summary>
     /// Without a StructLayout attribute, a C# struct is laid out sequentially. The order of the
     /// fields must match the native record.
     /// </summary>
@@ -343,7 +380,8 @@ namespace GxIAPINET
         GX_TL_TYPE_USB = 1,
         GX_TL_TYPE_GEV = 2,
         GX_TL_TYPE_U3V = 4,
-        GX_TL_TYPE_CXP = 8
+        GX_TL_TYPE_CXP = 8,
+        GX_TL_TYPE_CL = 16
     }
 
     /// <summary>
@@ -421,7 +459,12 @@ namespace GxIAPINET
 
         public IFInfo ifInfo;
 
-        [StructLayout(LayoutKind.Explicit)]
+        /// <summary>
+        /// Size = 1024 keeps the union at 1024 bytes, four times the size of the one in
+        /// GX_INTERFACE_INFO. A reserved array at offset 0 would share the managed slot of every
+        /// member's chModelName and, marshalled last, replace the model name.
+        /// </summary>
+        [StructLayout(LayoutKind.Explicit, Size = 1024)]
         public struct IFInfo
         {
             [FieldOffset(0)]
@@ -435,14 +478,6 @@ namespace GxIAPINET
 
             [FieldOffset(0)]
             public GX_USB_SPECIAL_INTERFACE_INFO stUSBIFInfo;
-
-            /// <summary>
-            /// 256 × 4 = 1024 bytes, so this union is at least four times the size of the one in
-            /// GX_INTERFACE_INFO.
-            /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
-            [FieldOffset(0)]
-            public UInt32[] nReserved;
         }
     }
 

@@ -1,0 +1,20 @@
+using System;
+
+namespace GxIAPINET
+{
+    /// <summary>
+    /// A frame handed out by DQBuf or a capture callback: its record and its conversions. The
+    /// buffers the conversions return belong to the frame.
+    /// </summary>
+    public abstract class IFrameData : IBaseData
+    {
+        public abstract GX_FRAME_STATUS_LIST GetStatus();
+        public abstract ulong GetPayloadSize();
+        public abstract ulong GetFrameID();
+        public abstract ulong GetTimeStamp();
+        public abstract IntPtr GetUserParam();
+        public abstract IntPtr ConvertToRaw8(GX_VALID_BIT_LIST emValidBits);
+        public abstract IntPtr ConvertToRGB24(GX_VALID_BIT_LIST emValidBits, GX_BAYER_CONVERT_TYPE_LIST emConvertType, bool bFlip);
+        public abstract IntPtr ImageProcess(IImageProcessConfig objCfg);
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+
+namespace GxIAPINET
+{
+    /// <summary>
+    /// The features of one port (an interface, a camera, its local device or a stream): their
+    /// names and types, a feature object for each type, change callbacks, register access and
+    /// settings files.
+    /// </summary>
+    public abstract class IGXFeatureControl
+    {
+        public abstract void GetFeatureNameList(List<string> listFeatureNameList);
+        public abstract GX_FEATURE_TYPE GetFeatureType(string strFeatureName);
+        public abstract bool IsImplemented(string strFeatureName);
+        public abstract bool IsReadable(string strFeatureName);
+        public abstract bool IsWritable(string strFeatureName);
+        public abstract IIntFeature GetIntFeature(string strFeatureName);
+        public abstract IFloatFeature GetFloatFeature(string strFeatureName);
+        public abstract IEnumFeature GetEnumFeature(string strFeatureName);
+        public abstract IBoolFeature GetBoolFeature(string strFeatureName);
+        public abstract IStringFeature GetStringFeature(string strFeatureName);
+        public abstract ICommandFeature GetCommandFeature(string strFeatureName);
+        public abstract IRegisterFeature GetRegisterFeature(string strFeatureName);
+        public abstract GX_FEATURE_CALLBACK_HANDLE RegisterFeatureCallback(string strFeatureName, object objUserParam, FeatureDelegate delFeatureNotify);
+        public abstract void UnregisterFeatureCallback(GX_FEATURE_CALLBACK_HANDLE hCallback);
+        public abstract void ReadPort(UInt64 uiAddress, byte[] buffer, UInt32 piSize);
+        public abstract void WritePort(UInt64 uiAddress, byte[] buffer, UInt32 piSize);
+        public abstract void ReadPortStacked(GX_REGISTER_STACK_ENTRY[] arrEntries, ref UInt32 nNumEntries);
+        public abstract void WritePortStacked(GX_REGISTER_STACK_ENTRY[] arrEntries, ref UInt32 nNumEntries);
+        public abstract void FeatureSave(string strFilePath);
+        public abstract void FeatureLoad(string strFilePath);
+        public abstract void FeatureSaveW(string strWFilePath);
+        public abstract void FeatureLoadW(string strWFilePath);
+    }
+}
