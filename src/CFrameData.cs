@@ -698,7 +698,16 @@ namespace GxIAPINET
                     m_pConvertBit8Temp = Marshal.AllocHGlobal(nBufferLength);
                 }
 
-                ErrorHelper.CheckDxErrorCode(DxImageProc.DxRaw16toRaw8(m_pFrameData.pImgBuf, m_pConvertBit8Temp, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, emValidBits), "DxRaw16toRaw8");
+                // Packed Bayer data is unpacked like packed mono data; unpacked wider data is reduced
+                // with DxRaw16toRaw8.
+                if (ImageHelper.GX_PIXEL_IS_PACKED((uint)m_pFrameData.nPixelFormat))
+                {
+                    __ConvertPackedToRaw8(emValidBits);
+                }
+                else
+                {
+                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxRaw16toRaw8(m_pFrameData.pImgBuf, m_pConvertBit8Temp, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, emValidBits), "DxRaw16toRaw8");
+                }
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxRaw8ImgProcess(m_pConvertBit8Temp, m_pProcessRGB24, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref stColorImgProcess), "DxRaw8ImgProcess");
             }
 
@@ -784,13 +793,7 @@ namespace GxIAPINET
                 // Unpacked wider data is reduced with DxRaw16toRaw8.
                 if (ImageHelper.GX_PIXEL_IS_PACKED((uint)nPixelFormat))
                 {
-                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetOutputPixelFormat(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_MONO8), "DxImageFormatConvertSetOutputPixelFormat");
-                    int nInputBufferSize = 0;
-                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nInputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
-                    int nOutputBufferSize = 0;
-                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_MONO8, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nOutputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
-                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetValidBits(m_hImgFormatConvert, emValidBits), "DxImageFormatConvertSetValidBits");
-                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvert(m_hImgFormatConvert, m_pFrameData.pImgBuf, nInputBufferSize, m_pConvertBit8Temp, nOutputBufferSize, nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, false), "DxImageFormatConvert");
+                    __ConvertPackedToRaw8(emValidBits);
                 }
                 else
                 {
@@ -807,6 +810,23 @@ namespace GxIAPINET
             m_imageProcessConfig.SetValidBit(objCfg.GetValidBit());
             m_imageProcessConfig.EnableDefectivePixelCorrect(objCfg.IsDefectivePixelCorrect());
             m_imageProcessConfig.EnableSharpen(objCfg.IsSharpen());
+        }
+
+        /// <summary>
+        /// Unpacks a packed frame through the shared converter into the 8-bit scratch buffer, the
+        /// valid-bit window choosing the bits kept, without flipping.
+        /// </summary>
+        /// <param name="emValidBits">转换位数</param>
+        private void __ConvertPackedToRaw8(GX_VALID_BIT_LIST emValidBits)
+        {
+            GX_PIXEL_FORMAT_ENTRY nPixelFormat = (GX_PIXEL_FORMAT_ENTRY)m_pFrameData.nPixelFormat;
+            ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetOutputPixelFormat(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_MONO8), "DxImageFormatConvertSetOutputPixelFormat");
+            int nInputBufferSize = 0;
+            ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nInputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
+            int nOutputBufferSize = 0;
+            ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_MONO8, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nOutputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
+            ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetValidBits(m_hImgFormatConvert, emValidBits), "DxImageFormatConvertSetValidBits");
+            ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvert(m_hImgFormatConvert, m_pFrameData.pImgBuf, nInputBufferSize, m_pConvertBit8Temp, nOutputBufferSize, nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, false), "DxImageFormatConvert");
         }
 
         /// <summary>

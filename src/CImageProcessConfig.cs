@@ -232,16 +232,18 @@ namespace GxIAPINET
         {
             IntPtr parrCC = Marshal.AllocHGlobal(CC_BUFFER_LENGTH);
             int nRet = 0;
+            string strFuncName = "DxCalcCCParam";
             if (m_bUserSetCCParam)
             {
                 COLOR_TRANSFORM_FACTOR stUserCCParam = m_stUserCCParam;
                 nRet = DxImageProc.DxCalcUserSetCCParam(ref stUserCCParam, (Int16)m_nSaturationParam, parrCC, CC_BUFFER_LENGTH);
+                strFuncName = "DxCalcUserSetCCParam";
             }
             else
             {
                 nRet = DxImageProc.DxCalcCCParam(GetColorCorrectionParam(), (Int16)m_nSaturationParam, parrCC, CC_BUFFER_LENGTH);
             }
-            __Replace(ref m_parrCC, parrCC, nRet, "DxCalcCCParam");
+            __Replace(ref m_parrCC, parrCC, nRet, strFuncName);
         }
 
         /// <summary>
