@@ -38,7 +38,7 @@ namespace GxIAPINET.Example
                 IGXFeatureControl objFeatureControl = objDevice.GetRemoteFeatureControl();
                 IFloatFeature objExposureTime = objFeatureControl.GetFloatFeature("ExposureTime");
                 Console.WriteLine("ExposureTime: {0} {1}", objExposureTime.GetValue(), objExposureTime.GetUnit());
-                objExposureTime.SetValue(objExposureTime.GetMin() + (objExposureTime.GetMax() - objExposureTime.GetMin()) / 2);
+                objExposureTime.SetValue(10000.0);
                 Console.WriteLine("ExposureTime set to {0}", objExposureTime.GetValue());
                 IEnumFeature objPixelFormat = objFeatureControl.GetEnumFeature("PixelFormat");
                 Console.WriteLine("PixelFormat: {0} of {1}", objPixelFormat.GetValue(), string.Join(", ", objPixelFormat.GetEnumEntryList()));
