@@ -17,14 +17,12 @@ namespace GxIAPINET
         private CGXFeatureControl m_objLocalFeatureControl = null;
         private List<CGXStream> m_listStream = new List<CGXStream>();
 
-        private object m_objOfflineUserParam = null;
-        private DeviceOfflineDelegate m_delOffline = null;
-        private GXDeviceOfflineCallBack m_nativeOfflineCallBack = null;
-        private object m_objReconnectUserParam = null;
-        private DeviceOfflineDelegate m_delReconnect = null;
+        /// <summary>
+        /// The native delegate of each offline registration, by the handle the library gave it;
+        /// each carries the caller's own delegate and user parameter.
+        /// </summary>
+        private Dictionary<IntPtr, GXDeviceOfflineCallBack> m_dictOfflineCallBack = new Dictionary<IntPtr, GXDeviceOfflineCallBack>();
         private GXDeviceReconnectCallBack m_nativeReconnectCallBack = null;
-        private object m_objDisconnectUserParam = null;
-        private DeviceOfflineDelegate m_delDisconnect = null;
         private GXDeviceDisconnectCallBack m_nativeDisconnectCallBack = null;
 
         /// <summary>
@@ -109,12 +107,10 @@ namespace GxIAPINET
         public override GX_DEVICE_OFFLINE_CALLBACK_HANDLE RegisterDeviceOfflineCallback(object objUserParam, DeviceOfflineDelegate delDeviceOffline)
         {
             __CheckHandle();
-            GXDeviceOfflineCallBack nativeCallBack = new GXDeviceOfflineCallBack(pUserParam => __Notify(m_delOffline, m_objOfflineUserParam));
+            GXDeviceOfflineCallBack nativeCallBack = new GXDeviceOfflineCallBack(pUserParam => __Notify(delDeviceOffline, objUserParam));
             IntPtr hCallback = IntPtr.Zero;
             ErrorHelper.CheckGxErrorCode(GxIAPI.GXRegisterDeviceOfflineCallback(m_hDevice, IntPtr.Zero, nativeCallBack, ref hCallback));
-            m_nativeOfflineCallBack = nativeCallBack;
-            m_objOfflineUserParam = objUserParam;
-            m_delOffline = delDeviceOffline;
+            m_dictOfflineCallBack[hCallback] = nativeCallBack;
             return new CGX_DEVICE_OFFLINE_CALLBACK_HANDLE(hCallback);
         }
 
@@ -127,18 +123,15 @@ namespace GxIAPINET
             __CheckHandle();
             CGX_DEVICE_OFFLINE_CALLBACK_HANDLE cHandle = (CGX_DEVICE_OFFLINE_CALLBACK_HANDLE)hCallback;
             ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterDeviceOfflineCallback(m_hDevice, cHandle.GetHanlde()));
-            m_nativeOfflineCallBack = null;
-            m_delOffline = null;
+            m_dictOfflineCallBack.Remove(cHandle.GetHanlde());
         }
 
         public override void RegisterDeviceReconnectCallback(object objUserParam, DeviceOfflineDelegate delDeviceReconnect)
         {
             __CheckHandle();
-            GXDeviceReconnectCallBack nativeCallBack = new GXDeviceReconnectCallBack(pUserParam => __Notify(m_delReconnect, m_objReconnectUserParam));
+            GXDeviceReconnectCallBack nativeCallBack = new GXDeviceReconnectCallBack(pUserParam => __Notify(delDeviceReconnect, objUserParam));
             ErrorHelper.CheckGxErrorCode(GxIAPI.GXRegisterDeviceReconnectCallback(m_hDevice, IntPtr.Zero, nativeCallBack));
             m_nativeReconnectCallBack = nativeCallBack;
-            m_objReconnectUserParam = objUserParam;
-            m_delReconnect = delDeviceReconnect;
         }
 
         public override void UnregisterDeviceReconnectCallback()
@@ -146,17 +139,14 @@ namespace GxIAPINET
             __CheckHandle();
             ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterDeviceReconnectCallback(m_hDevice));
             m_nativeReconnectCallBack = null;
-            m_delReconnect = null;
         }
 
         public override void RegisterDeviceDisconnectCallback(object objUserParam, DeviceOfflineDelegate delDeviceDisconnect)
         {
             __CheckHandle();
-            GXDeviceDisconnectCallBack nativeCallBack = new GXDeviceDisconnectCallBack(pUserParam => __Notify(m_delDisconnect, m_objDisconnectUserParam));
+            GXDeviceDisconnectCallBack nativeCallBack = new GXDeviceDisconnectCallBack(pUserParam => __Notify(delDeviceDisconnect, objUserParam));
             ErrorHelper.CheckGxErrorCode(GxIAPI.GXRegisterDeviceDisconnectCallback(m_hDevice, IntPtr.Zero, nativeCallBack));
             m_nativeDisconnectCallBack = nativeCallBack;
-            m_objDisconnectUserParam = objUserParam;
-            m_delDisconnect = delDeviceDisconnect;
         }
 
         public override void UnregisterDeviceDisconnectCallback()
@@ -164,7 +154,6 @@ namespace GxIAPINET
             __CheckHandle();
             ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterDeviceDisconnectCallback(m_hDevice));
             m_nativeDisconnectCallBack = null;
-            m_delDisconnect = null;
         }
 
         public override void ExportConfigFile(string strFilePath)
