@@ -496,6 +496,7 @@ namespace GxIAPINET
                 else if (ImageHelper.GX_PIXEL_IS_PACKED((uint)m_pFrameData.nPixelFormat))
                 {
                     ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetOutputPixelFormat(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_BGR8), "DxImageFormatConvertSetOutputPixelFormat");
+                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetInterpolationType(m_hImgFormatConvert, emConvertType), "DxImageFormatConvertSetInterpolationType");
                     int nInputBufferSize = 0;
                     ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, (GX_PIXEL_FORMAT_ENTRY)m_pFrameData.nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nInputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
                     int nOutputBufferSize = 0;

@@ -9,7 +9,7 @@ namespace GxIAPINET.Tests;
 
 /// <summary>
 /// Job 5 of JOBS.md (and GigEResetDevice of job 17) on the simulated cameras
-/// (/work/notes/camera-standin.md); each test starts from a fresh, enumerated simulated world.
+/// (stubs/gxiapi); each test starts from a fresh, enumerated simulated world.
 /// </summary>
 public class DeviceTests : IDisposable
 {

@@ -15,7 +15,7 @@ using static GxIAPINET.GX_STATUS_LIST;
 namespace GxIAPINET.Tests;
 
 /// <summary>
-/// Jobs 1-4, 17 and 18 of JOBS.md on the simulated cameras (/work/notes/camera-standin.md).
+/// Jobs 1-4, 17 and 18 of JOBS.md on the simulated cameras (stubs/gxiapi).
 /// Init and Uninit around each test give each a fresh simulated world.
 /// </summary>
 public class FactoryTests : IDisposable
