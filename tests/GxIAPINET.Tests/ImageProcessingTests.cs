@@ -145,6 +145,21 @@ public class ImageProcessingTests : IDisposable
     }
 
     [Fact]
+    public void CalibParamAndYStepAreKeptAndBadValuesRefused()
+    {
+        IGXImageFormatConvert objConvert = m_objFactory.CreateImageFormatConvert();
+        IntPtr pCalib = Alloc(16);
+        objConvert.Set3DCalibParam(pCalib, 16);
+        objConvert.SetYStep(0.5);
+
+        AssertCode(-5, () => objConvert.Set3DCalibParam(IntPtr.Zero, 16));
+        AssertCode(-5, () => objConvert.Set3DCalibParam(pCalib, -1));
+        AssertCode(-1, () => objConvert.SetYStep(double.NaN));
+        Assert.Equal(pCalib, objConvert.Get3DCalibParam());
+        Assert.Equal(0.5, objConvert.GetYStep());
+    }
+
+    [Fact]
     public void ConvertRejectsNullSourceAndZeroWidth()
     {
         IGXImageFormatConvert objConvert = Converter(GX_PIXEL_FORMAT_MONO8);
