@@ -371,7 +371,7 @@ namespace GxIAPINET
     }
 
     /// <summary>
-    /// Apart from UNKNOWN, each value is a power of two (1, 2, 4, 8), so types can be combined by
+    /// Apart from UNKNOWN, each value is a power of two (1, 2, 4, 8, 16), so types can be combined by
     /// OR.
     /// </summary>
     public enum GX_TL_TYPE_LIST

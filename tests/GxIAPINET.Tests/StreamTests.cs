@@ -279,6 +279,19 @@ public class StreamTests : IDisposable
     }
 
     [Fact]
+    public void ImageProcessOfAPackedBayerFrameUnpacksItBeforeDemosaicing()
+    {
+        IGXStream objColour = Open(COLOUR, "BayerRG12Packed");
+        IImageProcessConfig objCfg = m_objDevice.CreateImageProcessConfig();
+        objCfg.EnableColorCorrection(false);
+        Start(objColour);
+        IFrameData objFrame = objColour.DQBuf(1000);
+        Assert.Equal(0UL, objFrame.GetFrameID());
+        // the same pixels as BayerRG8 within bits 0-7: G at (3, 4) = 11, B (3, 3) = 9, R (2, 4) = 10
+        Assert.Equal(new byte[] { 9, 11, 10 }, Read(objFrame.ImageProcess(objCfg) + 3 * (8 * 4 + 3), 3));
+    }
+
+    [Fact]
     public void FormatConverterSizesAndConvertsAFrame()
     {
         IGXStream objStream = Open(COLOUR, "RGB8");
