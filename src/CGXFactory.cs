@@ -38,7 +38,7 @@ namespace GxIAPINET
             return ms_objCGXFactory;
         }
 
-        public override bool IsInit() //判断是不是成功初始化，是就true
+        public bool IsInit() //判断是不是成功初始化，是就true
         {
             return m_bIsInit;
         }

@@ -16,7 +16,6 @@ namespace GxIAPINET
         }
 
         public abstract void Init();
-        public abstract bool IsInit();
         public abstract void Uninit();
         public abstract void SetLogType(uint emLogType);
         public abstract void GetLogType(ref uint emLogType);

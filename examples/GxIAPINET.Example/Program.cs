@@ -76,10 +76,7 @@ namespace GxIAPINET.Example
             catch (CGalaxyException ex)
             {
                 Console.WriteLine("Error {0}: {1}", ex.GetErrorCode(), ex.Message);
-                if (objFactory.IsInit())
-                {
-                    objFactory.Uninit();
-                }
+                objFactory.Uninit();
                 return 1;
             }
         }

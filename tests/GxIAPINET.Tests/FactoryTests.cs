@@ -59,7 +59,6 @@ public class FactoryTests : IDisposable
     {
         IGXFactory objFactory = IGXFactory.GetInstance();
         objFactory.Uninit();
-        Assert.False(objFactory.IsInit());
         CGalaxyException ex = Assert.Throws<CGalaxyException>(() => objFactory.UpdateDeviceList(200, new List<IGXDeviceInfo>()));
         Assert.Equal((int)GX_STATUS_LIST.GX_STATUS_NOT_INIT_API, ex.GetErrorCode());
     }
@@ -70,7 +69,6 @@ public class FactoryTests : IDisposable
     public void InitSetsLogTypeAndUninitClosesOpenCameras()
     {
         m_objFactory.Init();
-        Assert.True(m_objFactory.IsInit());
         uint nLogType = 0;
         m_objFactory.SetLogType((uint)(GX_LOG_TYPE_LIST.GX_LOG_TYPE_ERROR | GX_LOG_TYPE_LIST.GX_LOG_TYPE_WARN));
         m_objFactory.GetLogType(ref nLogType);
@@ -80,7 +78,6 @@ public class FactoryTests : IDisposable
         IGXDevice objMono = m_objFactory.OpenDeviceBySN("SSUM0002", GX_ACCESS_EXCLUSIVE);
 
         m_objFactory.Uninit();
-        Assert.False(m_objFactory.IsInit());
         m_objFactory.Init();
         AssertCode(GX_STATUS_INVALID_CALL, () => objDevice.GetStreamCount()); // "The device is closed"
         AssertCode(GX_STATUS_INVALID_CALL, () => objStream.StartGrab());
