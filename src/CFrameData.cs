@@ -128,6 +128,8 @@ namespace GxIAPINET
                 m_emValidBits24 = (GX_VALID_BIT_LIST)GX_VALID_BIT_LIST_INIT;
                 m_emConvertType24 = (GX_BAYER_CONVERT_TYPE_LIST)(-1);
                 m_bFlip24 = false;
+                // Likewise the next ImageProcess processes again and does not return a freed buffer.
+                m_imageProcessConfig = null;
             }
         }
 
@@ -306,16 +308,16 @@ namespace GxIAPINET
         {
             ImageHelper.CheckValidBit((GX_PIXEL_FORMAT_ENTRY)m_pFrameData.nPixelFormat, emValidBits);
 
-            // The cached RGB result is reused only when no new frame has arrived and valid bits,
-            // convert type and flip all match the last call.
-            bool bIsNotUpdateRGB = false;
-            if (m_emValidBits24 == emValidBits && m_emConvertType24 == emConvertType && m_bFlip24 == bFlip)
-            {
-                bIsNotUpdateRGB = true;
-            }
-
             lock (m_objLocker)
             {
+                // The cached RGB result is reused only when no new frame has arrived and valid bits,
+                // convert type and flip all match the last call.
+                bool bIsNotUpdateRGB = false;
+                if (m_emValidBits24 == emValidBits && m_emConvertType24 == emConvertType && m_bFlip24 == bFlip)
+                {
+                    bIsNotUpdateRGB = true;
+                }
+
                 if (m_bIsUpdateToRGB24)
                 {
                     __ConvertToRGB24(emValidBits, emConvertType, bFlip);
@@ -332,11 +334,11 @@ namespace GxIAPINET
                 m_emValidBits24 = emValidBits;
                 m_emConvertType24 = emConvertType;
                 m_bFlip24 = bFlip;
-            }
 
-            // The returned pointer belongs to this object. It stays valid until the next
-            // conversion of a different frame or until Destroy frees it.
-            return m_pConvertRGB24;
+                // The returned pointer belongs to this object. It stays valid until the next
+                // conversion of a different frame or until Destroy frees it.
+                return m_pConvertRGB24;
+            }
         }
 
         /// <summary>
@@ -475,7 +477,7 @@ namespace GxIAPINET
                 int nOutputBufferSize = 0;
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_BGR8, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nOutputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetValidBits(m_hImgFormatConvert, emValidBits), "DxImageFormatConvertGetBufferSizeForConversion");
-                DxImageProc.DxImageFormatConvert(m_hImgFormatConvert, m_pFrameData.pImgBuf, nInputBufferSize, m_pConvertRGB24, nOutputBufferSize, (GX_PIXEL_FORMAT_ENTRY)m_pFrameData.nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, bFlip);
+                ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvert(m_hImgFormatConvert, m_pFrameData.pImgBuf, nInputBufferSize, m_pConvertRGB24, nOutputBufferSize, (GX_PIXEL_FORMAT_ENTRY)m_pFrameData.nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, bFlip), "DxImageFormatConvert");
             }
             else if (ImageHelper.GEV_IS_BGR8((uint)m_pFrameData.nPixelFormat))
             {
@@ -602,10 +604,15 @@ namespace GxIAPINET
                     ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert, GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_BGR8, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, ref nOutputBufferSize), "DxImageFormatConvertGetBufferSizeForConversion");
                     IntPtr pTempBuffer = Marshal.AllocHGlobal(nOutputBufferSize);
                     ErrorHelper.CheckPointer(pTempBuffer);
-                    ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvert(m_hImgFormatConvert, m_pFrameData.pImgBuf, nInputBufferSize, pTempBuffer, nOutputBufferSize, nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, objCImageCfg.IsConvertFlip()), "DxImageFormatConvert");
+                    int nRet = DxImageProc.DxImageFormatConvert(m_hImgFormatConvert, m_pFrameData.pImgBuf, nInputBufferSize, pTempBuffer, nOutputBufferSize, nPixelFormat, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, objCImageCfg.IsConvertFlip());
+                    if (nRet != 0)
+                    {
+                        Marshal.FreeHGlobal(pTempBuffer);
+                    }
+                    ErrorHelper.CheckDxErrorCode(nRet, "DxImageFormatConvert");
                     // nRet is checked only after the temporary buffer is freed, so an error here
                     // does not leave it allocated.
-                    int nRet = DxImageProc.DxImageImprovmentEx(pTempBuffer, m_pProcessRGB24, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, objCImageCfg.GetColorCorrectionParam(), pContrastLut, pGammaLut, RGBOrder);
+                    nRet = DxImageProc.DxImageImprovmentEx(pTempBuffer, m_pProcessRGB24, (uint)m_pFrameData.nWidth, (uint)m_pFrameData.nHeight, objCImageCfg.GetColorCorrectionParam(), pContrastLut, pGammaLut, RGBOrder);
                     Marshal.FreeHGlobal(pTempBuffer);
                     ErrorHelper.CheckDxErrorCode(nRet, "DxImageImprovmentEx");
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
 
 namespace GxIAPINET
 {
@@ -88,14 +89,14 @@ namespace GxIAPINET
             UInt32 nIPLength = 64;
             UInt32 nSubnetMaskLength = 64;
             UInt32 nDefaultGatewayLength = 64;
-            strIP = new string('\0', (int)nIPLength);
-            strSubnetMask = new string('\0', (int)nSubnetMaskLength);
-            strDefaultGateway = new string('\0', (int)nDefaultGatewayLength);
-            ErrorHelper.CheckGxErrorCode(GxIAPI.GXGetDevicePersistentIpAddress(m_hDevice, ref strIP, ref nIPLength,
-                ref strSubnetMask, ref nSubnetMaskLength, ref strDefaultGateway, ref nDefaultGatewayLength));
-            strIP = strIP.TrimEnd('\0');
-            strSubnetMask = strSubnetMask.TrimEnd('\0');
-            strDefaultGateway = strDefaultGateway.TrimEnd('\0');
+            StringBuilder sbIP = new StringBuilder((int)nIPLength);
+            StringBuilder sbSubnetMask = new StringBuilder((int)nSubnetMaskLength);
+            StringBuilder sbDefaultGateway = new StringBuilder((int)nDefaultGatewayLength);
+            ErrorHelper.CheckGxErrorCode(GxIAPI.GXGetDevicePersistentIpAddress(m_hDevice, sbIP, ref nIPLength,
+                sbSubnetMask, ref nSubnetMaskLength, sbDefaultGateway, ref nDefaultGatewayLength));
+            strIP = sbIP.ToString();
+            strSubnetMask = sbSubnetMask.ToString();
+            strDefaultGateway = sbDefaultGateway.ToString();
         }
 
         public override void SetPersistentIpAddress(string strIP, string strSubnetMask, string strDefaultGateway)

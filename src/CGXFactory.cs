@@ -250,7 +250,16 @@ namespace GxIAPINET
                 GEV_DEVICE_INFO_INTERNAL stDeviceInfo = new GEV_DEVICE_INFO_INTERNAL();
                 GX_FULL_DEVICE_INFO bFullDeviceInfo = new GX_FULL_DEVICE_INFO();
 
-                __UpdateDeviceInfo(hDeviceHandle, ref stDeviceInfo, emAccessMode);
+                try
+                {
+                    __UpdateDeviceInfo(hDeviceHandle, ref stDeviceInfo, emAccessMode);
+                }
+                catch (System.Exception)
+                {
+                    // The device was opened above but is not tracked yet, so it is closed here.
+                    GxIAPI.GXCloseDevice(hDeviceHandle);
+                    throw;
+                }
 
                 // 创建一个设备
                 CGXDeviceInfo objCGXDeviceInfo = new CGXDeviceInfo(bFullDeviceInfo);
@@ -729,10 +738,10 @@ namespace GxIAPINET
         {
             lock (m_objLockManager)
             {
-                // This loop ends only because each Close call takes its device out of
-                // m_listGxDeviceOpened, through RemoveDevice. That re-enters m_objLockManager on
-                // the same thread, which a C# lock allows. Exceptions are swallowed so one failing
-                // device does not stop the rest from closing.
+                // Each Close call takes its device out of m_listGxDeviceOpened, through
+                // RemoveDevice. That re-enters m_objLockManager on the same thread, which a C# lock
+                // allows. Exceptions are swallowed so one failing device does not stop the rest
+                // from closing, and a device whose Close failed is taken out here, so the loop ends.
                 while (m_listGxDeviceOpened.Count > 0)
                 {
                     IGXDevice objTmpDevice = m_listGxDeviceOpened[0];
@@ -742,6 +751,7 @@ namespace GxIAPINET
                     }
                     catch (System.Exception)
                     {
+                        m_listGxDeviceOpened.Remove(objTmpDevice);
                     }
                 }
                 m_listGxDeviceOpened.Clear();

@@ -20,17 +20,11 @@ namespace GxIAPINET
         protected IntPtr            m_pHandle = IntPtr.Zero;            ///< 设备对象指针
 
         /// <summary>
-        /// Only one name, user parameter and delegate are held, so each successful
-        /// RegisterFeatureCallback replaces the previous ones.
+        /// Keeps each delegate handed to native code referenced by this object, by the callback
+        /// handle the SDK gave it, so the garbage collector cannot reclaim it while the SDK still
+        /// holds its function pointer. Each carries its own feature's user parameter and delegate.
         /// </summary>
-        private string              m_featureName = null;               ///< 特征名
-        private object              m_objUserParam = null;              ///< 用户参数
-        private FeatureDelegate     m_featureCallBack = null;           ///< 属性回调
-        /// <summary>
-        /// Keeps the delegate handed to native code referenced by this object, so the garbage
-        /// collector cannot reclaim it while the SDK still holds its function pointer.
-        /// </summary>
-        private GXFeatureCallBackByString m_nativeFeatureCallBack = null;   ///< 传给底层的属性回调
+        private Dictionary<IntPtr, GXFeatureCallBackByString> m_dictNativeFeatureCallBack = new Dictionary<IntPtr, GXFeatureCallBackByString>();   ///< 传给底层的属性回调
 
 
         /// <summary>
@@ -94,7 +88,13 @@ namespace GxIAPINET
             }
 
             // 调用API获取特征名列表
-            GxIAPI.GXGetFeatureNameList(m_pHandle, p_arrNameList, ref nNumNameList);
+            int emStatus = GxIAPI.GXGetFeatureNameList(m_pHandle, p_arrNameList, ref nNumNameList);
+            if (emStatus != 0)
+            {
+                // The buffer is freed before the error is raised.
+                Marshal.FreeHGlobal(p_arrNameList);
+            }
+            ErrorHelper.CheckGxErrorCode(emStatus);
 
             // 变量声明
             GX_FEATURE_NAME[] structGetNameList = new GX_FEATURE_NAME[nNumNameList];
@@ -357,14 +357,13 @@ namespace GxIAPINET
 
             // 转换指针类型
             GCHandle handle = GCHandle.Alloc(this);
-            // __FeatureCallback never reads pUserParam; it uses this object's fields instead.
+            // __FeatureCallback never reads pUserParam; this registration's delegate carries the
+            // caller's user parameter and delegate instead.
             IntPtr p_user_param = GCHandle.ToIntPtr(handle);
 
             // 声明回调函数
-            GXFeatureCallBackByString GXFeatureCallBackByString = new GXFeatureCallBackByString(__FeatureCallback);
-            // Stored before registration so the delegate is already referenced when the SDK
-            // receives it.
-            m_nativeFeatureCallBack = GXFeatureCallBackByString;
+            GXFeatureCallBackByString GXFeatureCallBackByString = new GXFeatureCallBackByString(
+                (strName, pUserParam) => __FeatureCallback(strName, objUserParam, delFeatureNotify));
 
             // 声明属性回调句柄
             IntPtr hFeatureNotify = IntPtr.Zero;
@@ -376,16 +375,14 @@ namespace GxIAPINET
             // Freed on every path, before the status is checked.
             handle.Free();
 
-            // If this raises, the fields below keep the values from the previous registration.
+            // If this raises, nothing is kept of this registration.
             ErrorHelper.CheckGxErrorCode(emStatus);
 
-            // UnregisterFeatureCallback uses this stored name, not one taken from the handle it is
-            // given.
-            m_featureName = strFeatureName;
-            m_objUserParam = objUserParam;
-            m_featureCallBack = delFeatureNotify;
+            // Kept until UnregisterFeatureCallback, so the SDK never calls a collected delegate.
+            m_dictNativeFeatureCallBack[hFeatureNotify] = GXFeatureCallBackByString;
 
-            return new CGX_FEATURE_CALLBACK_HANDLE(hFeatureNotify);
+            // The handle keeps the feature name that UnregisterFeatureCallback passes back.
+            return new CGX_FEATURE_CALLBACK_HANDLE(hFeatureNotify, strFeatureName);
         }
 
         /// <summary>
@@ -408,7 +405,8 @@ namespace GxIAPINET
             CGX_FEATURE_CALLBACK_HANDLE cHandle = (CGX_FEATURE_CALLBACK_HANDLE)hCallback;
 
             // 调用API反注册属性回调
-            ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterFeatureCallbackByString(m_pHandle, m_featureName, cHandle.GetHandle()));
+            ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterFeatureCallbackByString(m_pHandle, cHandle.GetFeatureName(), cHandle.GetHandle()));
+            m_dictNativeFeatureCallBack.Remove(cHandle.GetHandle());
             return;
         }
 
@@ -645,15 +643,16 @@ namespace GxIAPINET
         /// 属性值改变回调函数
         /// </summary>
         /// <param name="strFeatureName">属性名称</param>
-        /// <param name="pUserParam">用户参数</param>
-        private void __FeatureCallback(string strFeatureName, IntPtr pUserParam)
+        /// <param name="objUserParam">用户参数</param>
+        /// <param name="delFeatureNotify">设备属性回调函数</param>
+        private static void __FeatureCallback(string strFeatureName, object objUserParam, FeatureDelegate delFeatureNotify)
         {
             // 调用属性值改变回调函数，返回字符型属性值
-            if (m_featureCallBack != null)
+            if (delFeatureNotify != null)
             {
-                // Passes the user parameter stored at registration with the name from the SDK;
-                // with no stored delegate the notification is dropped.
-                m_featureCallBack(m_objUserParam, strFeatureName);
+                // Passes the user parameter given at registration with the name from the SDK;
+                // with no delegate the notification is dropped.
+                delFeatureNotify(objUserParam, strFeatureName);
             }
 
         }

@@ -68,11 +68,14 @@ namespace GxIAPINET
         /// </summary>
         public void Dispose()
         {
-            // Restores the constructor defaults; m_emValidBit, m_dY and m_pCalibParamBuffer keep
-            // their values.
+            // Restores the defaults of a new handle, so the getters match the handle that the
+            // next call creates.
             m_emImgPixelFormatDes = GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_UNDEFINED;
             m_emBayerConvertType = GX_BAYER_CONVERT_TYPE_LIST.GX_RAW2RGB_NEIGHBOUR;
             m_nAlphaValue = 0xff;
+            m_emValidBit = GX_VALID_BIT_LIST.GX_BIT_0_7;
+            m_dY = (double)0.0;
+            m_pCalibParamBuffer = IntPtr.Zero;
 
             // 若转换句柄有效则调用API销毁句柄
             if (IntPtr.Zero != m_hImgFormatConvert)

@@ -67,6 +67,7 @@ namespace GxIAPINET
         {
             UInt32 temp = (UInt32)pnLutLength;
             ErrorHelper.CheckDxErrorCode(DxImageProc.DxReadLutFile(strLutFilePath, pLut, ref temp), "DxReadLutFile");
+            pnLutLength = (Int32)temp;
         }
 
         /// <summary>

@@ -46,9 +46,11 @@ namespace GxIAPINET
         /// <param name="pnLutLength">Lut Length</param>
         public override void ReadLutFile(string strLutFilePath, IntPtr pLut, ref int pnLutLength)
         {
-            // The length is read in as the capacity of pLut.
+            // The length is passed in and out. In, it is the capacity of pLut; out, it is the
+            // length the library reports.
             UInt32 temp = (UInt32)pnLutLength;
             ErrorHelper.CheckDxErrorCode(DxImageProc.DxReadLutFile(strLutFilePath, pLut, ref temp), "DxReadLutFile");
+            pnLutLength = (Int32)temp;
         }
         #endregion
 

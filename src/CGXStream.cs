@@ -70,7 +70,8 @@ namespace GxIAPINET
                 return;
             }
 
-            GxIAPI.GXStopGrab(m_pDeviceHandleDS);
+            // A failed stop raises here, so the pool and the grab flag stay as they are.
+            ErrorHelper.CheckGxErrorCode(GxIAPI.GXStopGrab(m_pDeviceHandleDS));
 
             lock (m_queueMutex)
             {

@@ -168,11 +168,11 @@ namespace GxIAPINET
         public static extern Int32 GXGetDataStreamHandleFromDev(IntPtr hDevice, UInt32 nDSIndex, ref IntPtr phDS);
 
         /// <summary>
-        /// Each string is paired with a length that is passed by ref, so the call both reads and
-        /// reports buffer lengths.
+        /// Each string buffer is paired with a length that is passed by ref, so the call both reads
+        /// and reports buffer lengths; the library writes the text into the buffer.
         /// </summary>
         [DllImport(strDllName, EntryPoint = "GXGetDevicePersistentIpAddress")]
-        public static extern Int32 GXGetDevicePersistentIpAddress(IntPtr hDevice, ref string pszIP, ref UInt32 pnIPLength, ref string pszSubNetMask, ref UInt32 pnSubNetMaskLength, ref string pszDefaultGateWay, ref UInt32 pnDefaultGateWayLength);
+        public static extern Int32 GXGetDevicePersistentIpAddress(IntPtr hDevice, System.Text.StringBuilder pszIP, ref UInt32 pnIPLength, System.Text.StringBuilder pszSubNetMask, ref UInt32 pnSubNetMaskLength, System.Text.StringBuilder pszDefaultGateWay, ref UInt32 pnDefaultGateWayLength);
 
         [DllImport(strDllName, EntryPoint = "GXSetDevicePersistentIpAddress")]
         public static extern Int32 GXSetDevicePersistentIpAddress(IntPtr hDevice, string pszIP, string pszSubNetMask, string pszDefaultGateWay);

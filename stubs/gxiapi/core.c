@@ -619,12 +619,12 @@ static int gev_of(void *h, port **p)
     return st;
 }
 
-API int32_t GXGetDevicePersistentIpAddress(void *h, char **ip, uint32_t *iplen, char **mask, uint32_t *masklen,
-                                           char **gw, uint32_t *gwlen)
+API int32_t GXGetDevicePersistentIpAddress(void *h, char *ip, uint32_t *iplen, char *mask, uint32_t *masklen,
+                                           char *gw, uint32_t *gwlen)
 {
     ENTER; port *p;
     if (!(st = gev_of(h, &p))) {
-        char *dst[3] = { ip ? *ip : NULL, mask ? *mask : NULL, gw ? *gw : NULL }, txt[3][16];
+        char *dst[3] = { ip, mask, gw }, txt[3][16];
         uint32_t *len[3] = { iplen, masklen, gwlen };
         int64_t v[3] = { p->cam->pip, p->cam->pmask, p->cam->pgw };
         for (int i = 0; i < 3; i++) ip_text(v[i], txt[i]);

@@ -113,20 +113,28 @@ public class FeatureTests : IDisposable
     // ---- job 7 ----
 
     [Fact]
-    public void FeatureCallbackRunsOnEachSetOfItsFeatureUntilUnregistered()
+    public void FeatureCallbacksRunEachForItsOwnFeatureUntilItsHandleIsUnregistered()
     {
-        object objParam = new object();
-        List<(object, string)> listCalls = new List<(object, string)>();
-        GX_FEATURE_CALLBACK_HANDLE hCallback = m_objRemote.RegisterFeatureCallback("Gain", objParam, (p, s) => listCalls.Add((p, s)));
+        object objGainParam = new object(), objExposureParam = new object();
+        List<(object, string)> listGain = new List<(object, string)>(), listExposure = new List<(object, string)>();
+        GX_FEATURE_CALLBACK_HANDLE hGain = m_objRemote.RegisterFeatureCallback("Gain", objGainParam, (p, s) => listGain.Add((p, s)));
+        GX_FEATURE_CALLBACK_HANDLE hExposure = m_objRemote.RegisterFeatureCallback("ExposureTime", objExposureParam, (p, s) => listExposure.Add((p, s)));
+        GC.Collect(); // the first registration's native delegate must outlive the second registration
+        GC.WaitForPendingFinalizers();
         IFloatFeature objGain = m_objRemote.GetFloatFeature("Gain");
+        IFloatFeature objExposure = m_objRemote.GetFloatFeature("ExposureTime");
         objGain.SetValue(1);
         objGain.SetValue(2);
-        m_objRemote.GetFloatFeature("ExposureTime").SetValue(1000);
-        Assert.Equal(new[] { (objParam, "Gain"), (objParam, "Gain") }, listCalls);
+        objExposure.SetValue(1000);
+        Assert.Equal(new[] { (objGainParam, "Gain"), (objGainParam, "Gain") }, listGain);
+        Assert.Equal(new[] { (objExposureParam, "ExposureTime") }, listExposure);
 
-        m_objRemote.UnregisterFeatureCallback(hCallback);
+        m_objRemote.UnregisterFeatureCallback(hGain); // the first handle, not the last registered
         objGain.SetValue(3);
-        Assert.Equal(2, listCalls.Count);
+        objExposure.SetValue(2000);
+        Assert.Equal(2, listGain.Count);
+        Assert.Equal(2, listExposure.Count);
+        m_objRemote.UnregisterFeatureCallback(hExposure);
     }
 
     // ---- job 8 ----

@@ -219,9 +219,11 @@ public class ImageProcessingTests : IDisposable
         byte[] arrLut = Read(pLut, nLength);
         Assert.Equal(new[] { 0, 464, 2464, 4095 }, new[] { 0, 1000, 2000, 3000 }.Select(i => (int)BitConverter.ToUInt16(arrLut, 2 * i)));
         string strPath = Path.GetTempFileName();
+        nLength *= 2; // in, the capacity; out, the length read
         IntPtr pRead = Alloc(nLength);
         try { File.WriteAllBytes(strPath, arrLut); fnRead(strPath, pRead, ref nLength); }
         finally { File.Delete(strPath); }
+        Assert.Equal(8192, nLength);
         Assert.Equal(arrLut, Read(pRead, 8192));
     }
 
