@@ -44,7 +44,7 @@ namespace GxIAPINET
         private IntPtr m_hImgFormatConvert = IntPtr.Zero;           //格式转换句柄
         private GX_VALID_BIT_LIST m_emValidBits8 = (GX_VALID_BIT_LIST)GX_VALID_BIT_LIST_INIT;                //当生成8位图时的有效位
         private GX_VALID_BIT_LIST m_emValidBits24 = (GX_VALID_BIT_LIST)GX_VALID_BIT_LIST_INIT;               //当生成24位图时的有效位
-        private GX_BAYER_CONVERT_TYPE_LIST m_emConvertType24 = (GX_BAYER_CONVERT_TYPE_LIST)(-1);               //当生成24位图时的插值算法
+        private GX_BAYER_CONVERT_TYPE_LIST m_emConvertType24 = (GX_BAYER_CONVERT_TYPE_LIST)GX_VALID_BIT_LIST_INIT;               //当生成24位图时的插值算法
         private IntPtr m_pFrameBuffer = IntPtr.Zero;                //当前帧buffer的地址
         private ulong m_nBufId;                                     //当前帧buffer的标识符
         private uint m_nOffsetX;                                    //水平偏移量
@@ -126,7 +126,7 @@ namespace GxIAPINET
                 // old settings and then return a freed buffer.
                 m_emValidBits8 = (GX_VALID_BIT_LIST)GX_VALID_BIT_LIST_INIT;
                 m_emValidBits24 = (GX_VALID_BIT_LIST)GX_VALID_BIT_LIST_INIT;
-                m_emConvertType24 = (GX_BAYER_CONVERT_TYPE_LIST)(-1);
+                m_emConvertType24 = (GX_BAYER_CONVERT_TYPE_LIST)GX_VALID_BIT_LIST_INIT;
                 m_bFlip24 = false;
                 // Likewise the next ImageProcess processes again and does not return a freed buffer.
                 m_imageProcessConfig = null;
@@ -351,7 +351,7 @@ namespace GxIAPINET
             if (objCfg == null)
             {
                 // A null config is rejected with -5 before anything is locked or touched.
-                throw new CGalaxyException(-5, "NULL pointer dereferenced");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_INVALID_PARAMETER, "NULL pointer dereferenced");
             }
 
             GX_VALID_BIT_LIST emValidBits = (GX_VALID_BIT_LIST)GX_VALID_BIT_LIST_INIT;
@@ -403,13 +403,13 @@ namespace GxIAPINET
             // negative product means no usable frame is set.
             if (nBufferLength <= 0)
             {
-                throw new CGalaxyException(-11, "Buffer length should not be zero");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_OUT_OF_RANGE, "Buffer length should not be zero");
             }
 
             // RGB formats have no 8-bit single-channel form here, so they are rejected with -7.
             if (ImageHelper.GEV_IS_RGB((uint)m_pFrameData.nPixelFormat))
             {
-                throw new CGalaxyException(-7, "Invalid operation");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_INVALID_CALL, "Invalid operation");
             }
 
             //分配内存
@@ -461,7 +461,7 @@ namespace GxIAPINET
 
             if (nBufferLength <= 0)
             {
-                throw new CGalaxyException(-11, "Buffer length should not be zero");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_OUT_OF_RANGE, "Buffer length should not be zero");
             }
 
             if (IntPtr.Zero == m_pConvertRGB24)
@@ -549,7 +549,7 @@ namespace GxIAPINET
             // rejected before any buffer is allocated.
             if (IntPtr.Zero == pGammaLut || IntPtr.Zero == pContrastLut)
             {
-                throw new CGalaxyException(-5, "NULL pointer dereferenced pGammaLut/pContrasrLut");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_INVALID_PARAMETER, "NULL pointer dereferenced pGammaLut/pContrasrLut");
             }
 
             //分配内存
@@ -682,7 +682,7 @@ namespace GxIAPINET
 
             if (nBufferLength <= 0)
             {
-                throw new CGalaxyException(-11, "Buffer length should not be zero");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_OUT_OF_RANGE, "Buffer length should not be zero");
             }
             emValidBits = objCfg.GetValidBit();
 
@@ -773,7 +773,7 @@ namespace GxIAPINET
 
             if (nBufferLength <= 0)
             {
-                throw new CGalaxyException(-11, "Buffer length should not be zero");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_OUT_OF_RANGE, "Buffer length should not be zero");
             }
             emValidBits = objCfg.GetValidBit();
 
@@ -956,14 +956,14 @@ namespace GxIAPINET
             // m_nLutLength is a ushort, so this check only catches a length of zero.
             if (m_nLutLength <= 0)
             {
-                throw new CGalaxyException(-1, "The length of the obtained lut file is invalid.");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_ERROR, "The length of the obtained lut file is invalid.");
             }
 
             m_pProLut = Marshal.AllocHGlobal(m_nLutLength);
 
             if (m_pProLut == IntPtr.Zero)
             {
-                throw new CGalaxyException(-15, "Memory allocate failed");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY, "Memory allocate failed");
             }
             ErrorHelper.CheckDxErrorCode(DxImageProc.DxGetLut(objCfg.GetContrastParam(), objCfg.GetGammaParam(), objCfg.GetLightnessParam(), m_pProLut, ref m_nLutLength), "DxGetLut");
         }
@@ -987,7 +987,7 @@ namespace GxIAPINET
 
             if (m_parrCC == IntPtr.Zero)
             {
-                throw new CGalaxyException(-15, "Memory allocate failed");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY, "Memory allocate failed");
             }
             // The matrix comes either from the config's own colour-correction value or from a
             // user-set factor. Both are scaled by saturation truncated to short.

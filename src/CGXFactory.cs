@@ -632,7 +632,7 @@ namespace GxIAPINET
 
                 if (pIFDevInfoBuffer == IntPtr.Zero)
                 {
-                    throw new CGalaxyException(-15, "Memory allocate failed");
+                    throw new CGalaxyException((int)(GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY), "Memory allocate failed");
                 }
                 emStatus = GxIAPI.GXGetDeviceInfoFromInterface(pInterface, pIFDevInfoBuffer, ref pSize);
 

@@ -84,7 +84,7 @@ namespace GxIAPINET
             p_arrNameList = Marshal.AllocHGlobal(memorySize);
             if (p_arrNameList == IntPtr.Zero)
             {
-                throw new CGalaxyException(-15, "Memory allocate failed");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY, "Memory allocate failed");
             }
 
             // 调用API获取特征名列表
@@ -433,7 +433,7 @@ namespace GxIAPINET
             IntPtr pBuffer = Marshal.AllocHGlobal((int)piSize);
             if (pBuffer == IntPtr.Zero)
             {
-                throw new CGalaxyException(-15, "Memory allocate failed");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY, "Memory allocate failed");
             }
 
             // The SDK takes a 64-bit in/out size that starts at the requested count.
@@ -484,7 +484,7 @@ namespace GxIAPINET
             IntPtr pBuffer = Marshal.AllocHGlobal((int)piSize);
             if (pBuffer == IntPtr.Zero)
             {
-                throw new CGalaxyException(-15, "Memory allocate failed");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY, "Memory allocate failed");
             }
 
             // 将C#格式的数据块转换为native格式的数据块
@@ -671,7 +671,7 @@ namespace GxIAPINET
             {
                 // Runs after ErrorHelper.CheckInit, so an uninitialised library is reported before
                 // a zero handle.
-                throw new CGalaxyException(-1, "NULL pointer dereferenced");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_ERROR, "NULL pointer dereferenced");
             }
         }
 
@@ -693,7 +693,7 @@ namespace GxIAPINET
             // 特征类型检查
             if (GetFeatureType(strFeatureName) != type)
             {
-                throw new CGalaxyException(-7, string.Format("The type of \"{0}\" is not {1}", strFeatureName, type));
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_INVALID_CALL, string.Format("The type of \"{0}\" is not {1}", strFeatureName, type));
             }
         }
     }

@@ -176,7 +176,7 @@ namespace GxIAPINET
             {
                 // Runs after __CheckHandle, so the handle is created even for a rejected value;
                 // 256 fails, 255 passes and fits the Byte cast exactly.
-                throw new CGalaxyException(-11, "ui64AlphaValue out of range");
+                throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_OUT_OF_RANGE, "ui64AlphaValue out of range");
             }
 
             lock (m_objLockerIntface)

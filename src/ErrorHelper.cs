@@ -34,7 +34,7 @@ namespace GxIAPINET
 			if (errorCode != 0)
 			{
 				// Code -1 marks these errors; the native code only appears in the message text.
-				throw new CGalaxyException(-1,
+				throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_ERROR,
                     "Call interface function \"" + funcName + "\" error. ErrorCode: " + errorCode);
 
 			}
@@ -47,7 +47,7 @@ namespace GxIAPINET
 		{
 			if (ptr == IntPtr.Zero)
 			{
-				throw new CGalaxyException(-15, "NULL pointer dereferenced");
+				throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_ENOUGH_MEMORY, "NULL pointer dereferenced");
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace GxIAPINET
 			// Throws -13 when the factory reports the API is not initialised.
 			if (!CGXFactory.GetInstance().IsInit())
 			{
-				throw new CGalaxyException(-13, "Not init API");
+				throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_NOT_INIT_API, "Not init API");
 			}
 		}
 	}

@@ -35,8 +35,8 @@ namespace GxIAPINET
     }
 
     /// <summary>
-    /// Status codes of the camera library. The negative values agree with the literal codes the
-    /// managed classes throw for the same conditions.
+    /// Status codes of the camera library. The managed classes throw the same codes for the same
+    /// conditions.
     /// </summary>
     public enum GX_STATUS_LIST
     {

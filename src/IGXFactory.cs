@@ -493,7 +493,7 @@ namespace GxIAPINET
         public Byte[] chDisplayName;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = GX_INFO_LENGTH.BYTE_64)]
         public Byte[] chSerialNumber;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = GX_INFO_LENGTH.BYTE_256)]
         public Byte[] szDescription;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
         public UInt32[] nReserved;

@@ -147,7 +147,7 @@ namespace GxIAPINET
         /// </summary>
         private static uint GX_PIXEL_SUFFIX(GX_PIXEL_FORMAT_ENTRY nPixelFormat)
         {
-            return (uint)nPixelFormat & 0xFFFF;
+            return (uint)nPixelFormat & GX_PIXEL_ID_MASK;
         }
 
         /// Indicates whether the image is Bayer Packed.
