@@ -891,7 +891,6 @@ namespace GxIAPINET
         /// <param name="stColorImgProcess">彩色图像处理参数</param>
         private void __GetColorImgProcess(ref CImageProcessConfig objCfg, ref COLOR_IMG_PROCESS stColorImgProcess)
         {
-            CImageProcessConfig objCImageCfg = objCfg;
             GX_BAYER_CONVERT_TYPE_LIST emConvertType = objCfg.GetConvertType();
             GX_PIXEL_COLOR_FILTER emLayOut = ImageHelper.GetPixelColorFilter((GX_PIXEL_FORMAT_ENTRY)m_pFrameData.nPixelFormat);
             //画质增强参数
@@ -900,7 +899,7 @@ namespace GxIAPINET
             // 颜色校正参数
             __CalcCCParam(ref objCfg);
 
-            stColorImgProcess.bAccelerate = Convert.ToByte(objCImageCfg.IsAccelerate());
+            stColorImgProcess.bAccelerate = Convert.ToByte(objCfg.IsAccelerate());
             stColorImgProcess.bDefectivePixelCorrect = Convert.ToByte(objCfg.IsDefectivePixelCorrect());
             stColorImgProcess.bDenoise = Convert.ToByte(objCfg.IsDenoise());
             stColorImgProcess.bFlip = Convert.ToByte(objCfg.IsConvertFlip());
@@ -924,12 +923,11 @@ namespace GxIAPINET
         /// <param name="stMonoImgProcess">黑白图像处理参数</param>
         private void __GetMonoImgProcess(ref CImageProcessConfig objCfg, ref MONO_IMG_PROCESS stMonoImgProcess)
         {
-            CImageProcessConfig objCImageCfg = objCfg;
 
             //画质增强Lut参数
             __GetLut(ref objCfg);
 
-            stMonoImgProcess.bAccelerate = Convert.ToByte(objCImageCfg.IsAccelerate());
+            stMonoImgProcess.bAccelerate = Convert.ToByte(objCfg.IsAccelerate());
             stMonoImgProcess.bDefectivePixelCorrect = Convert.ToByte(objCfg.IsDefectivePixelCorrect());
             stMonoImgProcess.bSharpness = Convert.ToByte(objCfg.IsSharpen());
             stMonoImgProcess.fSharpFactor = (float)objCfg.GetSharpenParam();
@@ -974,7 +972,6 @@ namespace GxIAPINET
         /// <param name="objCfg">图像处理参数</param>
         private void __CalcCCParam(ref CImageProcessConfig objCfg)
         {
-            CImageProcessConfig objCImageCfg = objCfg;
             if (IntPtr.Zero != m_parrCC)
             {
                 Marshal.FreeHGlobal(m_parrCC);
@@ -991,13 +988,13 @@ namespace GxIAPINET
             }
             // The matrix comes either from the config's own colour-correction value or from a
             // user-set factor. Both are scaled by saturation truncated to short.
-            if (!objCImageCfg.IsUserSetCCParam())
+            if (!objCfg.IsUserSetCCParam())
             {
-                ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcCCParam(objCImageCfg.GetColorCorrectionParam(), (short)objCfg.GetSaturationParam(), m_parrCC, 18), "DxCalcCCParam");
+                ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcCCParam(objCfg.GetColorCorrectionParam(), (short)objCfg.GetSaturationParam(), m_parrCC, 18), "DxCalcCCParam");
             }
             else
             {
-                COLOR_TRANSFORM_FACTOR ccParam = objCImageCfg.GetUserCCParam();
+                COLOR_TRANSFORM_FACTOR ccParam = objCfg.GetUserCCParam();
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcUserSetCCParam(ref ccParam, (short)objCfg.GetSaturationParam(), m_parrCC, 18), "DxCalcUserSetCCParam");
             }
         }

@@ -104,7 +104,7 @@ namespace GxIAPINET
             {
                 // Entry i starts i struct sizes past the base; with a 64-byte struct, entry 3
                 // would start at base + 192.
-                IntPtr pNameList = new IntPtr(p_arrNameList.ToInt64() + Marshal.SizeOf(typeof(GX_FEATURE_NAME)) * (uint)i);
+                IntPtr pNameList = new IntPtr(p_arrNameList.ToInt64() + Marshal.SizeOf(typeof(GX_FEATURE_NAME)) * i);
                 structGetNameList[i] = (GX_FEATURE_NAME)Marshal.PtrToStructure(pNameList, typeof(GX_FEATURE_NAME));
                 // Names are appended, so entries already in the caller's list are kept.
                 listFeatureNameList.Add(structGetNameList[i].strFeatureName);

@@ -30,7 +30,7 @@ namespace GxIAPINET
         /// Holds the caller's pointer only; this class never frees it.
         /// </summary>
         private IntPtr m_pCalibParamBuffer = IntPtr.Zero;                   // 三维显示颜色还原矫正参数
-        private double m_dY = (double)0.0;                                  // y切分值
+        private double m_dY = 0.0;                                  // y切分值
         private GX_VALID_BIT_LIST m_emValidBit;                             // 有效位
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace GxIAPINET
             m_emBayerConvertType = GX_BAYER_CONVERT_TYPE_LIST.GX_RAW2RGB_NEIGHBOUR;
             m_nAlphaValue = 0xff;
             m_emValidBit = GX_VALID_BIT_LIST.GX_BIT_0_7;
-            m_dY = (double)0.0;
+            m_dY = 0.0;
             m_pCalibParamBuffer = IntPtr.Zero;
 
             // 若转换句柄有效则调用API销毁句柄

@@ -128,15 +128,15 @@ namespace GxIAPINET
             m_emPixelFormatEntry = stImgInfo.emSrcFormat;
             if (ImageHelper.GEV_IS_RGB((UInt32)m_emPixelFormatEntry))
             {
-                __RGBImgProcess(stImgInfo, pOutputBuf, objCfg as CImageProcessConfig);
+                __RGBImgProcess(stImgInfo, pOutputBuf, objCfg);
             }
             else if (ImageHelper.GEV_IS_GRAY((UInt32)m_emPixelFormatEntry))
             {
-                __MonoImgProcess(stImgInfo, pOutputBuf, objCfg as CImageProcessConfig);
+                __MonoImgProcess(stImgInfo, pOutputBuf, objCfg);
             }
             else
             {
-                __BayerImgProcess(stImgInfo, pOutputBuf, objCfg as CImageProcessConfig);
+                __BayerImgProcess(stImgInfo, pOutputBuf, objCfg);
             }
         }
 

@@ -46,7 +46,7 @@ namespace GxIAPINET
             // would interpret another transport's bytes.
             m_emInterFaceType = stInterfaceInfo.emTLayerType;
             // The init flag defaults to 0 and is set only for CXP interfaces.
-            m_ui32InitFlag = Convert.ToUInt32(false);
+            m_ui32InitFlag = 0;
 
             // CL and unrecognised types fill no strings, so their getters return null.
             switch (m_emInterFaceType)

@@ -24,7 +24,6 @@ namespace GxIAPINET
         public GX_DEVICE_INFO(int anyNum)
         {
             emDevType = GX_DEVICE_CLASS_LIST.GX_DEVICE_CLASS_UNKNOWN;
-            emDevType = GX_DEVICE_CLASS_LIST.GX_DEVICE_CLASS_UNKNOWN;
 
             // The length must equal SizeConst (5), or marshaling this struct fails.
             nReserved = new uint[5];
