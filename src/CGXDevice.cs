@@ -123,8 +123,8 @@ namespace GxIAPINET
             }
             __CheckHandle();
             CGX_DEVICE_OFFLINE_CALLBACK_HANDLE cHandle = (CGX_DEVICE_OFFLINE_CALLBACK_HANDLE)hCallback;
-            ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterDeviceOfflineCallback(m_hDevice, cHandle.GetHanlde()));
-            m_dictOfflineCallBack.Remove(cHandle.GetHanlde());
+            ErrorHelper.CheckGxErrorCode(GxIAPI.GXUnregisterDeviceOfflineCallback(m_hDevice, cHandle.GetHandle()));
+            m_dictOfflineCallBack.Remove(cHandle.GetHandle());
         }
 
         public override void RegisterDeviceReconnectCallback(object objUserParam, DeviceOfflineDelegate delDeviceReconnect)

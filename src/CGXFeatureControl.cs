@@ -362,14 +362,14 @@ namespace GxIAPINET
             IntPtr p_user_param = GCHandle.ToIntPtr(handle);
 
             // 声明回调函数
-            GXFeatureCallBackByString GXFeatureCallBackByString = new GXFeatureCallBackByString(
+            GXFeatureCallBackByString delNativeFeatureCallBack = new GXFeatureCallBackByString(
                 (strName, pUserParam) => __FeatureCallback(strName, objUserParam, delFeatureNotify));
 
             // 声明属性回调句柄
             IntPtr hFeatureNotify = IntPtr.Zero;
 
             // 调用API注册属性回调
-            int emStatus = GxIAPI.GXRegisterFeatureCallbackByString(m_pHandle, p_user_param, GXFeatureCallBackByString,
+            int emStatus = GxIAPI.GXRegisterFeatureCallbackByString(m_pHandle, p_user_param, delNativeFeatureCallBack,
                                                                     strFeatureName, ref hFeatureNotify);
 
             // Freed on every path, before the status is checked.
@@ -379,7 +379,7 @@ namespace GxIAPINET
             ErrorHelper.CheckGxErrorCode(emStatus);
 
             // Kept until UnregisterFeatureCallback, so the SDK never calls a collected delegate.
-            m_dictNativeFeatureCallBack[hFeatureNotify] = GXFeatureCallBackByString;
+            m_dictNativeFeatureCallBack[hFeatureNotify] = delNativeFeatureCallBack;
 
             // The handle keeps the feature name that UnregisterFeatureCallback passes back.
             return new CGX_FEATURE_CALLBACK_HANDLE(hFeatureNotify, strFeatureName);
@@ -437,10 +437,10 @@ namespace GxIAPINET
             }
 
             // The SDK takes a 64-bit in/out size that starts at the requested count.
-            UInt64 nBuferSize = piSize;
+            UInt64 nBufferSize = piSize;
 
             // 调用API读设备数据
-            int emStatus = GxIAPI.GXReadPort(m_pHandle, uiAddress, pBuffer, ref nBuferSize);
+            int emStatus = GxIAPI.GXReadPort(m_pHandle, uiAddress, pBuffer, ref nBufferSize);
 
             // Releases the native buffer before the failing status is passed to ErrorHelper.
             if (emStatus != (int)GX_STATUS_LIST.GX_STATUS_SUCCESS)
@@ -452,7 +452,7 @@ namespace GxIAPINET
             // piSize is a by-value parameter, so the returned count only limits the copy and is
             // not seen by the caller; asking for 8 bytes and getting 4 back copies 4 and leaves
             // buffer[4..7] untouched.
-            piSize = (UInt32)nBuferSize;
+            piSize = (UInt32)nBufferSize;
 
             // 将native格式的数据块装换为C#格式的数据块
             Marshal.Copy(pBuffer, buffer, 0, (int)piSize);
@@ -491,10 +491,10 @@ namespace GxIAPINET
             Marshal.Copy(buffer, 0, pBuffer, (int)piSize);
 
             // In/out size for the SDK; the value it returns is not passed back to the caller.
-            UInt64 nBuferSize = piSize;
+            UInt64 nBufferSize = piSize;
 
             // 调用API写设备数据
-            int emStatus = GxIAPI.GXWritePort(m_pHandle, uiAddress, pBuffer, ref nBuferSize);
+            int emStatus = GxIAPI.GXWritePort(m_pHandle, uiAddress, pBuffer, ref nBufferSize);
             // Released before the status is checked, whatever the outcome.
             Marshal.FreeHGlobal(pBuffer);
             ErrorHelper.CheckGxErrorCode(emStatus);

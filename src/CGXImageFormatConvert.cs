@@ -41,7 +41,7 @@ namespace GxIAPINET
         /// Serializes native calls that use the handle, so a setting cannot change between steps of
         /// one operation.
         /// </summary>
-        private readonly object m_objLockerIntface = new object();           // 接口同步锁
+        private readonly object m_objLockerInterface = new object();           // 接口同步锁
 
         /// <summary>
         /// 构造函数
@@ -97,7 +97,7 @@ namespace GxIAPINET
             __CheckHandle();
 
             // If CheckDxErrorCode throws, the cached value below is left unchanged.
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 设置目标格式
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetOutputPixelFormat(m_hImgFormatConvert, emPixelFormat),
@@ -119,7 +119,7 @@ namespace GxIAPINET
             // Read back from the handle and written into the cache, so the cache matches a handle
             // recreated after Dispose.
             GX_PIXEL_FORMAT_ENTRY emPixelFormat = GX_PIXEL_FORMAT_ENTRY.GX_PIXEL_FORMAT_UNDEFINED;
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 从图像格式转换句柄中获取目标格式并同步到属性中
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetOutputPixelFormat(m_hImgFormatConvert, ref emPixelFormat),
@@ -141,7 +141,7 @@ namespace GxIAPINET
             // 检查转换句柄是否存在，若不存在则创建
             __CheckHandle();
 
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 设置插值方式
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetInterpolationType(m_hImgFormatConvert, emInterpolationType),
@@ -179,7 +179,7 @@ namespace GxIAPINET
                 throw new CGalaxyException((int)GX_STATUS_LIST.GX_STATUS_OUT_OF_RANGE, "ui64AlphaValue out of range");
             }
 
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 设置alpha值
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetAlphaValue(m_hImgFormatConvert, (Byte)ui64AlphaValue),
@@ -234,7 +234,7 @@ namespace GxIAPINET
 
             // Size is computed for the cached target format at the source width and height, both
             // narrowed to 32 bits.
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 获取转换后的buffer的大小
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert,
@@ -294,7 +294,7 @@ namespace GxIAPINET
 
             // Both native calls run under one lock so other locked calls cannot change settings
             // between the source-size query and the conversion; nDstBufferSize is narrowed to int.
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 获取原始图像buffer的大小
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertGetBufferSizeForConversion(m_hImgFormatConvert,
@@ -383,7 +383,7 @@ namespace GxIAPINET
             __CheckHandle();
 
             // If CheckDxErrorCode throws, m_emValidBit keeps its previous value.
-            lock (m_objLockerIntface)
+            lock (m_objLockerInterface)
             {
                 // 设置有效位
                 ErrorHelper.CheckDxErrorCode(DxImageProc.DxImageFormatConvertSetValidBits(m_hImgFormatConvert, emValidBits),

@@ -85,10 +85,10 @@ namespace GxIAPINET
             // All pointers and the position-buffer size are checked before the native struct is
             // built, so a bad argument fails with GX_STATUS_INVALID_PARAMETER rather than inside
             // the library.
-            __PointerVaild(pInputBuffer);
-            __PointerVaild(pOutputBuffer);
-            __PointerVaild(pDefectPosBuffer);
-            __LengthVaild(nDefectPosBufferSize);
+            __PointerValid(pInputBuffer);
+            __PointerValid(pOutputBuffer);
+            __PointerValid(pDefectPosBuffer);
+            __LengthValid(nDefectPosBufferSize);
 
             // The public struct is copied field by field into the library's own struct, so the two
             // layouts can differ.
@@ -113,7 +113,7 @@ namespace GxIAPINET
         /// <param name="objCfg">Image Process Configuration</param>
         public override void ImageImprovment(ref GX_IMAGE_INFO stImgInfo, IntPtr pOutputBuf, IImageProcessConfig objCfg)
         {
-            __PointerVaild(pOutputBuf);
+            __PointerValid(pOutputBuf);
             // objCfg must be a CImageProcessConfig. The helpers cast it with "as" and then call it
             // with no further null check.
             if (objCfg == null)
@@ -495,7 +495,7 @@ namespace GxIAPINET
         /// Check whether the pointer is empty
         /// </summary>
         /// <param name="pPoint">Pointer</param>
-        private void __PointerVaild(IntPtr pPoint)
+        private void __PointerValid(IntPtr pPoint)
         {
             if (IntPtr.Zero == pPoint)
             {
@@ -508,7 +508,7 @@ namespace GxIAPINET
         /// Check length whether less than zero
         /// </summary>
         /// <param name="i64Length">长度</param>
-        private void __LengthVaild(Int64 i64Length)
+        private void __LengthValid(Int64 i64Length)
         {
             // The parameter is Int64, so UInt32 sizes widen without wrapping. Only zero can
             // actually fail for them.

@@ -340,11 +340,11 @@ namespace GxIAPINET
             CGXFeatureControl objCGXFt = new CGXFeatureControl(m_pDeviceHandleDS);
             // One pooled frame object is made for each buffer the stream announced, so the pool
             // never holds more entries than the device can hand out.
-            Int64 nAnouncedBufferNum = objCGXFt.GetIntFeature("StreamAnnouncedBufferCount").GetValue();
+            Int64 nAnnouncedBufferNum = objCGXFt.GetIntFeature("StreamAnnouncedBufferCount").GetValue();
 
             lock (m_queueMutex)
             {
-                for (Int64 i = 0; i < nAnouncedBufferNum; ++i)
+                for (Int64 i = 0; i < nAnnouncedBufferNum; ++i)
                 {
                     m_queueImgData.Enqueue(new CFrameData());
                 }

@@ -21,7 +21,7 @@ namespace GxIAPINET
         /// Selects the whole bit-depth byte. For example, 0x010C0000 &amp; 0x00FF0000 gives
         /// 0x000C0000, which is GX_PIXEL_12BIT.
         /// </summary>
-        public const uint PIXEL_FORMATE_BIT = 0x00FF0000;
+        public const uint PIXEL_FORMAT_BIT = 0x00FF0000;
         
         /// <summary>
         /// Bit-depth values as they sit in bits 16 to 23, so each one equals the depth shifted left
@@ -74,7 +74,7 @@ namespace GxIAPINET
             bool bIs8BitFormat = false;
             // Compares the whole depth byte, so only a depth of exactly 8 counts. A 16-bit code
             // gives 0x00100000 and fails the test.
-            if ((nPixelFormat & PIXEL_FORMATE_BIT) == GX_PIXEL_8BIT)
+            if ((nPixelFormat & PIXEL_FORMAT_BIT) == GX_PIXEL_8BIT)
             {
                 bIs8BitFormat = true;
             }
