@@ -910,8 +910,8 @@ namespace GxIAPINET
             // m_parrCC and m_pProLut are read only after __GetLut and __CalcCCParam have replaced
             // them. Reading them earlier would hand the native call freed memory.
             stColorImgProcess.parrCC = m_parrCC;
-            // This must match the 18 bytes allocated and passed in __CalcCCParam.
-            stColorImgProcess.nCCBufLength = 18;
+            // This must match the CC_BUFFER_LENGTH bytes allocated and passed in __CalcCCParam.
+            stColorImgProcess.nCCBufLength = CImageProcessConfig.CC_BUFFER_LENGTH;
             stColorImgProcess.pProLut = m_pProLut;
             stColorImgProcess.nLutLength = m_nLutLength;
         }
@@ -978,9 +978,9 @@ namespace GxIAPINET
                 m_parrCC = IntPtr.Zero;
             }
 
-            // Eighteen bytes are allocated for the matrix. The same count is passed to the native
-            // call and stored in nCCBufLength.
-            m_parrCC = Marshal.AllocHGlobal(18);
+            // CC_BUFFER_LENGTH bytes are allocated for the matrix. The same count is passed to the
+            // native call and stored in nCCBufLength.
+            m_parrCC = Marshal.AllocHGlobal(CImageProcessConfig.CC_BUFFER_LENGTH);
 
             if (m_parrCC == IntPtr.Zero)
             {
@@ -990,12 +990,12 @@ namespace GxIAPINET
             // user-set factor. Both are scaled by saturation truncated to short.
             if (!objCfg.IsUserSetCCParam())
             {
-                ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcCCParam(objCfg.GetColorCorrectionParam(), (short)objCfg.GetSaturationParam(), m_parrCC, 18), "DxCalcCCParam");
+                ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcCCParam(objCfg.GetColorCorrectionParam(), (short)objCfg.GetSaturationParam(), m_parrCC, CImageProcessConfig.CC_BUFFER_LENGTH), "DxCalcCCParam");
             }
             else
             {
                 COLOR_TRANSFORM_FACTOR ccParam = objCfg.GetUserCCParam();
-                ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcUserSetCCParam(ref ccParam, (short)objCfg.GetSaturationParam(), m_parrCC, 18), "DxCalcUserSetCCParam");
+                ErrorHelper.CheckDxErrorCode(DxImageProc.DxCalcUserSetCCParam(ref ccParam, (short)objCfg.GetSaturationParam(), m_parrCC, CImageProcessConfig.CC_BUFFER_LENGTH), "DxCalcUserSetCCParam");
             }
         }
         #endregion private method

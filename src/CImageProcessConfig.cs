@@ -12,9 +12,9 @@ namespace GxIAPINET
     class CImageProcessConfig : IImageProcessConfig
     {
         /// <summary>
-        /// Bytes of the 3x3 colour matrix, as in CFrameData.
+        /// Bytes of the 3x3 colour matrix, here and in CFrameData.
         /// </summary>
-        private const int CC_BUFFER_LENGTH = 18;
+        public const int CC_BUFFER_LENGTH = 18;
 
         private Int64 m_nColorCorrectionParam = 0;
         private GX_VALID_BIT_LIST m_emValidBit = GX_VALID_BIT_LIST.GX_BIT_0_7;
