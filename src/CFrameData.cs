@@ -543,7 +543,7 @@ namespace GxIAPINET
                 RGBOrder = DX_RGB_CHANNEL_ORDER.DX_ORDER_BGR;
             }
 
-            IntPtr pGammaLut = objCImageCfg.GetGammatLut();
+            IntPtr pGammaLut = objCImageCfg.GetGammaLut();
             IntPtr pContrastLut = objCImageCfg.GetContrastLut();
             // Both lookup tables are required by the enhancement call, so a missing one is
             // rejected before any buffer is allocated.

@@ -189,7 +189,7 @@ namespace GxIAPINET
             m_objLocker = objImageProcessCfg.GetMutex();
             lock (m_objLocker)
             {
-                IntPtr pGammaLut = objImageProcessCfg.GetGammatLut();
+                IntPtr pGammaLut = objImageProcessCfg.GetGammaLut();
                 IntPtr pContrastLut = objImageProcessCfg.GetContrastLut();
 
                 if (pGammaLut == IntPtr.Zero || pContrastLut == IntPtr.Zero)

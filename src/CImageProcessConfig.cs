@@ -126,7 +126,7 @@ namespace GxIAPINET
         }
 
         public IntPtr GetContrastLut() { return m_pContrastLut; }
-        public IntPtr GetGammatLut() { return m_pGammaLut; }
+        public IntPtr GetGammaLut() { return m_pGammaLut; }
         public object GetMutex() { return m_objMutex; }
 
         /// <summary>
