@@ -30,7 +30,7 @@ namespace GxIAPINET
         /// Holds the caller's pointer only; this class never frees it.
         /// </summary>
         private IntPtr m_pCalibParamBuffer = IntPtr.Zero;                   // 三维显示颜色还原矫正参数
-        private double m_dY = 0.0;                                  // y切分值
+        private double m_dY = 0.0;                                          // y切分值
         private GX_VALID_BIT_LIST m_emValidBit;                             // 有效位
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace GxIAPINET
         /// Serializes native calls that use the handle, so a setting cannot change between steps of
         /// one operation.
         /// </summary>
-        private readonly object m_objLockerInterface = new object();           // 接口同步锁
+        private readonly object m_objLockerInterface = new object();         // 接口同步锁
 
         /// <summary>
         /// 构造函数
